@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using PetKar.Entities;
+using PetKar.Interfaces;
 
 namespace PetKar.CoreModule
 {

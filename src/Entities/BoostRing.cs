@@ -1,7 +1,5 @@
 using Godot;
 using PetKar.Entities;
-using PetKar.Entities.AI;
-using PetKar.World.Challenger;
 using static SpaceGameBase.Log;
 
 namespace PetKar.Entities

@@ -1,7 +1,6 @@
 using PetKar.Events;
 using Godot;
 using PetKar.Interfaces;
-using PetKar.World.Challenger;
 using SpaceGameBase.Util;
 using static SpaceGameBase.Log;
 

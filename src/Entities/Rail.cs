@@ -1,8 +1,6 @@
 using Godot;
 using System;
 using PetKar.Entities;
-using PetKar.Entities.AI;
-using PetKar.World.Challenger;
 using static SpaceGameBase.Log;
 
 namespace PetKar.Entities

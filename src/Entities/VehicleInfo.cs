@@ -1,6 +1,5 @@
 using Godot;
 using PetKar.Events;
-using PetKar.World;
 
 namespace PetKar.Entities
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Godot;
-using PetKar.Controls;
 using PetKar.Entities;
 using PetKar.Scenes;
 using SpaceGameBase;

@@ -1,0 +1,7 @@
+namespace PetKar.Util
+{
+	public interface IWeighted
+	{
+		float Weight { get; }
+	}
+}
