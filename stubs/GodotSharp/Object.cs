@@ -130,7 +130,7 @@ namespace Godot
                     continue;
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!field.IsNotSerialized)
+                    if ((field.Attributes & FieldAttributes.NotSerialized) == 0)
                         field.SetValue(to, field.GetValue(from));
                 }
             }
