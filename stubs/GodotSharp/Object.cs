@@ -130,7 +130,9 @@ namespace Godot
                     continue;
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if ((field.Attributes & FieldAttributes.NotSerialized) == 0)
+#pragma warning disable SYSLIB0050 // [NonSerialized] marks the engine's own bookkeeping here, not serialization.
+                    if (!field.IsNotSerialized)
+#pragma warning restore SYSLIB0050
                         field.SetValue(to, field.GetValue(from));
                 }
             }
