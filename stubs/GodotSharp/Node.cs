@@ -208,9 +208,12 @@ namespace Godot
             return current;
         }
 
+        private static readonly Dictionary<string, Type> nodeClasses = typeof(Node).Assembly.GetTypes()
+            .Where(t => typeof(Node).IsAssignableFrom(t) && !t.IsAbstract).ToDictionary(t => t.Name);
+
         private static Type MadeType(string name, Type asked)
         {
-            var named = typeof(Node).Assembly.GetTypes().FirstOrDefault(t => t.Name == name && typeof(Node).IsAssignableFrom(t) && !t.IsAbstract);
+            nodeClasses.TryGetValue(name, out var named);
             if (asked == null || (named != null && asked.IsAssignableFrom(named)))
                 return named;
             return asked.IsAbstract || !typeof(Node).IsAssignableFrom(asked) ? typeof(Node) : asked;
