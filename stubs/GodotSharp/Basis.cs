@@ -56,12 +56,6 @@ namespace Godot
             return x * v.x + y * v.y + z * v.z;
         }
 
-        // Multiplies by the transpose, which is the inverse only for orthonormal bases.
-        public Vector3 XformInv(Vector3 v)
-        {
-            return new Vector3(x.Dot(v), y.Dot(v), z.Dot(v));
-        }
-
         public Basis Transposed()
         {
             return new Basis(new Vector3(x.x, y.x, z.x), new Vector3(x.y, y.y, z.y), new Vector3(x.z, y.z, z.z));
@@ -90,12 +84,6 @@ namespace Godot
         public Basis Rotated(Vector3 axis, float phi)
         {
             return new Basis(axis, phi) * this;
-        }
-
-        // Scale along the global axes (row r multiplied by scale[r]).
-        public Basis Scaled(Vector3 scale)
-        {
-            return new Basis(x * scale, y * scale, z * scale);
         }
 
         // YXZ euler angles of the orthonormalized basis, the inverse of the euler constructor.

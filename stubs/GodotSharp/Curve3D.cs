@@ -37,11 +37,6 @@ namespace Godot
             _bakeDirty = true;
         }
 
-        public int GetPointCount()
-        {
-            return _positions.Length;
-        }
-
         public Vector3[] GetBakedPoints()
         {
             Bake();

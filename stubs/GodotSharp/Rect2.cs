@@ -18,8 +18,6 @@ namespace Godot
             size = new Vector2(width, height);
         }
 
-        public Vector2 End => position + size;
-
         // The start edges are inside, the end edges are not.
         public bool HasPoint(Vector2 point)
         {

@@ -1,9 +1,7 @@
 // Stand-in for Godot 3.5's own C# API: Vector2. Written from its callers and Godot's documented behaviour.
-using System;
-
 namespace Godot
 {
-    public struct Vector2 : IEquatable<Vector2>
+    public struct Vector2
     {
         public float x;
         public float y;
@@ -96,31 +94,6 @@ namespace Godot
         public static Vector2 operator /(Vector2 v, float s)
         {
             return new Vector2(v.x / s, v.y / s);
-        }
-
-        public static bool operator ==(Vector2 a, Vector2 b)
-        {
-            return a.x == b.x && a.y == b.y;
-        }
-
-        public static bool operator !=(Vector2 a, Vector2 b)
-        {
-            return !(a == b);
-        }
-
-        public bool Equals(Vector2 other)
-        {
-            return this == other;
-        }
-
-        public override bool Equals(object obj)
-        {
-            return obj is Vector2 other && this == other;
-        }
-
-        public override int GetHashCode()
-        {
-            return HashCode.Combine(x, y);
         }
 
         public override string ToString()

@@ -18,9 +18,6 @@ namespace Godot
 
         public static Vector3 Zero => new Vector3(0, 0, 0);
         public static Vector3 Up => new Vector3(0, 1, 0);
-        public static Vector3 Forward => new Vector3(0, 0, -1);
-        public static Vector3 Back => new Vector3(0, 0, 1);
-        public static Vector3 Right => new Vector3(1, 0, 0);
 
         public float Length()
         {
@@ -78,11 +75,6 @@ namespace Godot
             return Mathf.IsEqualApprox(x, other.x) && Mathf.IsEqualApprox(y, other.y) && Mathf.IsEqualApprox(z, other.z);
         }
 
-        public Vector3 Slide(Vector3 normal)
-        {
-            return this - normal * Dot(normal);
-        }
-
         public static Vector3 operator +(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -106,11 +98,6 @@ namespace Godot
         public static Vector3 operator *(float s, Vector3 v)
         {
             return new Vector3(v.x * s, v.y * s, v.z * s);
-        }
-
-        public static Vector3 operator *(Vector3 a, Vector3 b)
-        {
-            return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         }
 
         public static Vector3 operator /(Vector3 v, float s)
