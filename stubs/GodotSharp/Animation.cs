@@ -76,8 +76,6 @@ namespace Godot
 
         public enum EaseType
         {
-            In = 0,
-            Out = 1,
             InOut = 2,
         }
 

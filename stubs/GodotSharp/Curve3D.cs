@@ -4,14 +4,12 @@ using System.Collections.Generic;
 
 namespace Godot
 {
-    // The curve is straight lines between its points; in/out handles are kept but not used.
+    // The curve is straight lines between its points; in/out handles are not used.
     // Every array here is replaced, never changed in place, so a memberwise copy shares nothing
     // that either copy can alter for the other.
     public class Curve3D : Resource
     {
         private Vector3[] _positions = Array.Empty<Vector3>();
-        private Vector3[] _ins = Array.Empty<Vector3>();
-        private Vector3[] _outs = Array.Empty<Vector3>();
         private float _bakeInterval = 0.2f;
 
         private bool _bakeDirty = true;
@@ -32,8 +30,6 @@ namespace Godot
         {
             int index = atPosition >= 0 && atPosition < _positions.Length ? atPosition : _positions.Length;
             _positions = Inserted(_positions, index, position);
-            _ins = Inserted(_ins, index, @in);
-            _outs = Inserted(_outs, index, @out);
             _bakeDirty = true;
         }
 

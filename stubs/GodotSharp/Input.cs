@@ -131,7 +131,7 @@ namespace Godot
     {
         private static string[] cmdlineArgs = new string[0];
 
-        public static Vector2 WindowSize { get; set; } = new Vector2(1024, 600);
+        public static Vector2 WindowSize { get; } = new Vector2(1024, 600);
 
         public static string[] GetCmdlineArgs() => cmdlineArgs;
 

@@ -31,10 +31,6 @@ namespace Godot
         {
         }
 
-        public virtual void _ExitTree()
-        {
-        }
-
         public virtual void _Ready()
         {
         }
@@ -135,7 +131,6 @@ namespace Godot
         {
             foreach (var child in children.ToArray().Reverse())
                 child.PropagateExitTree();
-            _ExitTree();
             EmitSignal("tree_exiting");
             if (tree.CurrentScene == this)
                 tree.CurrentScene = null;

@@ -42,9 +42,6 @@ namespace Godot
         public enum ConnectFlags
         {
             Deferred = 1,
-            Persist = 2,
-            Oneshot = 4,
-            ReferenceCounted = 8,
         }
 
         private class Connection
@@ -278,10 +275,6 @@ namespace Godot.Collections
         {
             items = new List<object>(array);
         }
-
-        public int Count => items.Count;
-
-        public object this[int index] => items[index];
 
         public void Add(object item) => items.Add(item);
 
