@@ -98,6 +98,8 @@ namespace PetKar.Tests
             Assert.True(model.Transform.basis.z.DistanceTo(new Vector3(-1, 0, -1).Normalized()) < 0.001f);
             Move(4, 0);
             Assert.Equal(Clip(Trot), anim.CurrentAnimation);
+            Move(9, 0);
+            Assert.Equal(Clip(Trot), anim.CurrentAnimation);
         }
     }
 }

@@ -153,6 +153,9 @@ namespace PetKar.Tests
             Assert.IsAssignableFrom<Vehicle>(view.GetNodeOrNull("Vehicle"));
             Assert.Equal("Cat 3", panel.GetNode<Label>("PreviewContainer/CharacterName").Text);
             Assert.Equal("Test Vehicle", panel.GetNode<Label>("PreviewContainer/VehicleName").Text);
+            panel.GetNode("ProfilesContainer/ProfilesContainer/Container").GetChild<Button>(0).RectSize = new Vector2(200, 30);
+            panel.GetNode("ProfilesContainer/ScrollDown").EmitSignal("pressed");
+            Assert.Equal(34, panel.GetNode<ScrollContainer>("ProfilesContainer/ProfilesContainer").ScrollVertical);
 
             Press(tree, 11);
             var play = Assert.Single(tree.Root.GetChildren().OfType<PlayScene>());

@@ -55,14 +55,14 @@ namespace PetKar.Tests
             return vehicle;
         }
 
-        // At (10, 0, 0), along its Path from (0, 1, 0) to (0, 1, 4): 4 baked segments.
-        internal static Rail NewRail(SceneTree tree, bool bidirectional)
+        // At (10, 0, 0), along its Path from (0, 1, 0) to (0, 1, 4), turned by the Path's turn about y: 4 baked segments.
+        internal static Rail NewRail(SceneTree tree, bool bidirectional, float turn = 0)
         {
             var curve = new Curve3D { BakeInterval = 1 };
             curve.AddPoint(new Vector3(0, 1, 0));
             curve.AddPoint(new Vector3(0, 1, 4));
             var rail = new Rail { Bidirectional = bidirectional, Translation = new Vector3(10, 0, 0) };
-            rail.AddChild(new Path { Name = "Path", Curve = curve });
+            rail.AddChild(new Path { Name = "Path", Curve = curve, Rotation = new Vector3(0, turn, 0) });
             rail.AddChild(new MeshInstance { Name = "_railMeshDisplay" });
             tree.Root.AddChild(rail);
             return rail;
@@ -165,10 +165,11 @@ namespace PetKar.Tests
         [Fact]
         public void AbilitiesActivateHurtTheRiddenVehicleAndRunOut()
         {
-            var scene = Play(true);
+            var scene = Play(true, true);
             var tree = scene.GetTree();
             var player = Controller(scene, 0).ActivePlayer;
             var vehicle = (Vehicle)player.GetParent();
+            var other = Controller(scene, 1).ActivePlayer;
             Harness.Frames(tree, 1);
             var anchor = player.GetNode("AbilityAnchor");
             var test = Assert.IsType<TestAbility>(Assert.Single(anchor.GetChildren()));
@@ -181,8 +182,10 @@ namespace PetKar.Tests
             Harness.Frames(tree, 1);
             Assert.Equal((1, 1), (counting.Starts, counting.Ends));
 
-            test.GetNode("Area").EmitSignal("body_entered", new Character());
-            Assert.Equal(0.93f, vehicle.HealthPercent, 4);
+            test.GetNode("Area").EmitSignal("body_entered", player);
+            test.GetNode("Area").EmitSignal("body_entered", other);
+            Assert.Equal(0.93f, ((Vehicle)other.GetParent()).HealthPercent, 4);
+            Assert.Equal(1, vehicle.HealthPercent);
             var material = (SpatialMaterial)test.GetNode<MeshInstance>("MeshInstance").MaterialOverride;
             Harness.Frames(tree, 61);
             Assert.Equal(0.1f, material.AlbedoColor.a, 4);
@@ -212,6 +215,17 @@ namespace PetKar.Tests
             Near(new Vector3(0, 0, -6), vehicle.Velocity);
             Harness.Frames(tree, 11);
             Assert.Null(vehicle.RailBeingRidden);
+
+            var turned = NewRail(Harness.NewTree(), true, Mathf.Pi);
+            Near(new Vector3(0, 1, -2.5f), turned.GetNode("_segment_2").GetChild<CollisionShape>(0).Translation);
+            vehicle = Ridden(turned.GetTree());
+            vehicle.Translation = new Vector3(10, 1, -2.5f);
+            vehicle.Velocity = new Vector3(0, 0, -6);
+            turned.GetNode("_segment_2").EmitSignal("body_entered", vehicle);
+            Assert.Equal((2.5f, 1), (vehicle.RailDistance, vehicle.RailDirection));
+            Harness.Frames(turned.GetTree(), 10);
+            Near(new Vector3(10, 1, -3.5f), vehicle.Translation);
+            Near(new Vector3(0, 0, -6), vehicle.Velocity);
         }
 
         [Fact]

@@ -102,6 +102,9 @@ namespace PetKar.Tests
                 Profile(0, 5).EmitSignal("pressed");
                 Assert.False(Profile(1, 2).Disabled);
                 Assert.True(Profile(1, 5).Disabled);
+                Profile(0, -1).EmitSignal("pressed");
+                Assert.False(Profile(1, 5).Disabled);
+                Assert.False(Profile(1, -1).Disabled);
             }
             finally
             {

@@ -95,20 +95,19 @@ namespace PetKar.Entities
                         {
                             // The direction is set to 1 or -1 by whether the velocity points more
                             // than 90 degrees away from the neighbour.
-                            v.RailDirection = (Math.Abs(v.Velocity.Normalized().AngleTo(c.GetBakedPoints()[segmentNum] - c.GetBakedPoints()[segmentNum-1])) > Math.PI/2) ? 1 : -1;
+                            v.RailDirection = (Math.Abs(v.Velocity.Normalized().AngleTo(p.GlobalTransform.basis.Xform(c.GetBakedPoints()[segmentNum] - c.GetBakedPoints()[segmentNum-1]))) > Math.PI/2) ? 1 : -1;
                         }
                         else
                         {
-                            v.RailDirection = (Math.Abs(v.Velocity.Normalized().AngleTo(c.GetBakedPoints()[segmentNum] - c.GetBakedPoints()[segmentNum+1])) > Math.PI/2) ? 1 : -1;
+                            v.RailDirection = (Math.Abs(v.Velocity.Normalized().AngleTo(p.GlobalTransform.basis.Xform(c.GetBakedPoints()[segmentNum] - c.GetBakedPoints()[segmentNum+1]))) > Math.PI/2) ? 1 : -1;
                         }
                     }
                     else v.RailDirection = 1;
                 }
                 
                 v.RailBeingRidden = this;
-                // The offset is measured in the Path's frame, found by removing the Path's global
-                // origin.
-                v.RailDistance = c.GetClosestOffset(v.GlobalTransform.origin - p.GlobalTransform.origin);
+                // The offset is measured in the Path's own frame.
+                v.RailDistance = c.GetClosestOffset(p.ToLocal(v.GlobalTransform.origin));
             }
         }
         
@@ -135,8 +134,8 @@ namespace PetKar.Entities
             // windings so it shows from above and below.
             for (int i = 0; i < points.Length - 1; ++i)
             {
-                Vector3 trueP1 = p.Transform.origin + points[i];
-                Vector3 trueP2 = p.Transform.origin + points[i + 1];
+                Vector3 trueP1 = p.Transform.Xform(points[i]);
+                Vector3 trueP2 = p.Transform.Xform(points[i + 1]);
 
                 Vector3 segDir = (trueP2 - trueP1).Normalized();
                 Vector3 globalUp = Vector3.Up;
@@ -192,8 +191,8 @@ namespace PetKar.Entities
             Vector3[] ups = c.GetBakedUpVectors();
             for (int i = 0; i < points.Length - 1; ++i)
             {
-                Vector3 trueP1 = p.Transform.origin + points[i];
-                Vector3 trueP2 = p.Transform.origin + points[i + 1];
+                Vector3 trueP1 = p.Transform.Xform(points[i]);
+                Vector3 trueP2 = p.Transform.Xform(points[i + 1]);
 
                 Vector3 segDir = (trueP2 - trueP1).Normalized();
                 Vector3 xAxis = new Vector3(segDir.x, 0, segDir.z).Normalized();

@@ -210,7 +210,7 @@ namespace PetKar.Entities
         }
 
         /// <summary>
-        /// Follows the rail's curve, which is laid out from the Path's global origin, and leaves it past either end.
+        /// Follows the rail's curve, which is laid out in the Path's frame, and leaves it past either end.
         /// </summary>
         private void RideRail(float delta)
         {
@@ -227,12 +227,12 @@ namespace PetKar.Entities
                 return;
             }
 
-            Vector3 along = (curve.InterpolateBaked(Mathf.Min(RailDistance + 0.1f, length))
+            Vector3 along = path.GlobalTransform.basis.Xform(curve.InterpolateBaked(Mathf.Min(RailDistance + 0.1f, length))
                 - curve.InterpolateBaked(Mathf.Max(RailDistance - 0.1f, 0))).Normalized();
             Velocity = along * RailDirection * speed;
 
             Transform t = GlobalTransform;
-            t.origin = path.GlobalTransform.origin + curve.InterpolateBaked(RailDistance);
+            t.origin = path.ToGlobal(curve.InterpolateBaked(RailDistance));
             GlobalTransform = t;
         }
     }

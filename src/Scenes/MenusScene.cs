@@ -101,6 +101,7 @@ namespace PetKar.Scenes
 			transitionTween.InterpolateDeferredCallback( new LambdaWrapper( delegate
 			{
 				RemoveChild( oldActive );
+				oldActive.QueueFree();
 			} ), TransitionTime, nameof( LambdaWrapper.Invoke ) );
 			transitionTween.Start();
 		}

@@ -124,6 +124,13 @@ namespace Godot
 
     public class ScrollContainer : Control
     {
+        // As in Godot 3, the two scroll bars are the container's first children, hidden until needed.
+        public ScrollContainer()
+        {
+            AddChild(new Control { Name = "_h_scroll", Visible = false });
+            AddChild(new Control { Name = "_v_scroll", Visible = false });
+        }
+
         public int ScrollHorizontal { get; set; }
 
         public int ScrollVertical { get; set; }

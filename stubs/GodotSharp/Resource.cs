@@ -61,7 +61,7 @@ namespace Godot
     {
         public enum PrimitiveType
         {
-            LineStrip = 2,
+            LineLoop = 3,
             Triangles = 4,
         }
 

@@ -26,8 +26,7 @@ namespace PetKar.CoreModule.Abilities
             // The grandparent is the owning player, so it cannot hit its own carrier.
             if (node == GetParent().GetParent())
                 return;
-            Player p = GetParent().GetParent<Player>();
-            if (p.GetParent() is Vehicle vehicle)
+            if (node.GetParent() is Vehicle vehicle)
             {
                 SpaceGameBase.Log.Debug("Hurting vehicle...");
                 vehicle.Damage(7);

@@ -152,7 +152,7 @@ namespace PetKar.CoreModule.Entities
         {
             ImmediateGeometry geo = GetNode<ImmediateGeometry>("ImmediateGeometry");
             geo.Clear();
-            geo.Begin(Mesh.PrimitiveType.LineStrip);
+            geo.Begin(Mesh.PrimitiveType.LineLoop);
             geo.SetColor(new Color(0, 0.75f, 1, 1));
             foreach (var point in SpawnPolygon)
             {

@@ -213,7 +213,7 @@ namespace PetKar.CoreModule.Menus
 
     /// <summary>
     /// A profile taken by one player is disabled for the others, and the one they left is enabled
-    /// again.
+    /// again. The unnamed entry (-1) is each player's own and stays enabled.
     /// </summary>
     public void ProfileSelected(int id, int lastId, int player)
     {
@@ -223,7 +223,8 @@ namespace PetKar.CoreModule.Menus
           continue;
         
         kvp.Value.SetProfileChoiceDisabled(lastId, false);
-        kvp.Value.SetProfileChoiceDisabled(id, true);
+        if (id != -1)
+          kvp.Value.SetProfileChoiceDisabled(id, true);
       }
     }
     

@@ -89,12 +89,12 @@ namespace PetKar.CoreModule.Menus
     {
       // Scrolls by one button height plus 4 pixels, assuming every button has the first button's
       // height.
-      profilesScroll.ScrollVertical -= (int)(profilesScroll.GetChild(0).GetChild<Control>(0).RectSize.y + 4);
+      profilesScroll.ScrollVertical -= (int)(profilesScroll.GetNode("Container").GetChild<Control>(0).RectSize.y + 4);
     }
     
     public void ScrollProfilesDown()
     {
-      profilesScroll.ScrollVertical += (int)(profilesScroll.GetChild(0).GetChild<Control>(0).RectSize.y + 4);
+      profilesScroll.ScrollVertical += (int)(profilesScroll.GetNode("Container").GetChild<Control>(0).RectSize.y + 4);
     }
   }
 }

@@ -136,10 +136,10 @@ namespace PetKar.CoreModule.Entities.Players
                     if (acAnim == "SwimInPlace")
                         acAnim = "SwimIdle";
 
-                    // Names that match no enum member make Enum.Parse throw; "WalkInPlace" is
-                    // skipped and keeps the current animation.
-                    if (acAnim != "WalkInPlace")
-                        chosenAnimation = (CatAnimation)Enum.Parse(typeof(CatAnimation), acAnim);
+                    // Names that match no enum member, such as "WalkInPlace" or "TrotInPlace",
+                    // keep the current animation.
+                    if (Enum.TryParse(acAnim, out CatAnimation parsed))
+                        chosenAnimation = parsed;
                 }
                 else
                 {

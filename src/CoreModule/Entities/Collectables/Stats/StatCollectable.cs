@@ -15,8 +15,10 @@ namespace PetKar.CoreModule.Entities.Collectables.Stats
             set
             {
                 _stat = value;
-                // Both setters need the Sprite3D child, so the node must exist when the exported
-                // value is applied in the editor or on load.
+                // Both setters need the Sprite3D child, which a loading scene adds only after the
+                // exported values are set, so _Ready applies them again.
+                if (!IsInsideTree())
+                    return;
                 Sprite3D sp3d = GetNode<Sprite3D>("Sprite3D");
                 sp3d.Texture = new AtlasTexture
                 {
@@ -34,9 +36,18 @@ namespace PetKar.CoreModule.Entities.Collectables.Stats
             set
             {
                 _negative = value;
+                if (!IsInsideTree())
+                    return;
                 Sprite3D sp3d = GetNode<Sprite3D>("Sprite3D");
                 sp3d.Modulate = value ? new Color(0.2f, 0.2f, 0.2f, 1) : Colors.White;
             }
+        }
+
+        public override void _Ready()
+        {
+            base._Ready();
+            Stat = _stat;
+            Negative = _negative;
         }
 
         private static Texture tex = GD.Load<Texture>($"res://module/{ModuleConstants.Id}/Entities/Collectables/Stats/stats.png");
